@@ -1,0 +1,10 @@
+namespace VellaTia.Builders
+{
+  public class CQSBuilder : Builder
+  {
+    public CQSBuilder()
+      : base("CQS")
+    {
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace VellaTia.Builders
+{
+  public class OcvBuilder : Builder
+  {
+    public OcvBuilder()
+      : base("OCV")
+    {
+    }
+  }
+}

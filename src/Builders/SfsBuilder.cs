@@ -1,0 +1,10 @@
+namespace VellaTia.Builders
+{
+  public class SfsBuilder : Builder
+  {
+    public SfsBuilder()
+      : base("sfs")
+    {
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VellaTia.Common
+{
+  public class HarvesterTemplate
+  {
+    public List<HarvesterTemplateBuilder> Builders { get; set; }
+
+    public int RecordCount { get; set; }
+  }
+}

@@ -1,0 +1,8 @@
+using VellaTia.Common;
+
+namespace VellaTia.Harvesters
+{
+  public class HarvesterFactory : Factory<IHarvester>
+  {
+  }
+}
