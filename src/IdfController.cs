@@ -185,15 +185,14 @@ namespace VellaTia.Controller
     /// </param>
     public void CancelFindSolutionDocumentsAsync(object taskId)
     {
-      // This lookup happens outside the lock; only the removal is synchronized.
-      AsyncOperation asyncOp = _userStateToAsyncOp[taskId] as AsyncOperation;
-      if (asyncOp == null)
-      {
-        return;
-      }
-
       lock (_userStateToAsyncOp.SyncRoot)
       {
+        AsyncOperation asyncOp = _userStateToAsyncOp[taskId] as AsyncOperation;
+        if (asyncOp == null)
+        {
+          return;
+        }
+
         // Removing the entry is the whole cancellation: the worker polls TaskCanceled and stops at
         // its next check, and CompletionMethod then reports cancelled.
         _userStateToAsyncOp.Remove(taskId);
@@ -311,8 +310,11 @@ namespace VellaTia.Controller
     {
       // A task counts as cancelled once its entry is gone, which is also true after normal
       // completion removes it.
-      bool canceled = _userStateToAsyncOp[taskId] == null;
-      return canceled;
+      lock (_userStateToAsyncOp.SyncRoot)
+      {
+        bool canceled = _userStateToAsyncOp[taskId] == null;
+        return canceled;
+      }
     }
 
     private void InitializeCallbacks()
@@ -477,11 +479,12 @@ namespace VellaTia.Controller
               builder.AppendFormat("\t\t{0}: {1}\r\n", matches.Name, matches.MatchExpression);
             }
 
-            // This assumes every MatchData has a non-null Matches list; it runs only when
-            // expensive debug output is enabled.
-            foreach (var subMatch in matches.Matches)
+            if (matches.Matches != null)
             {
-              recurseMatches(builder, subMatch);
+              foreach (var subMatch in matches.Matches)
+              {
+                recurseMatches(builder, subMatch);
+              }
             }
           };
 
@@ -553,8 +556,13 @@ namespace VellaTia.Controller
           var tempBuilderId = pair;
           iter++;
           // The builder is looked up by the template's Service name; a name not registered in the
-          // factory would leave builder null here.
+          // factory is skipped.
           IBuilder<string> builder = this.BuilderFactory.Find(pair.Key.Service);
+          if (builder == null)
+          {
+            continue;
+          }
+
           builder.EnvironmentUri = this.EnvironmentUri;
           builder.ProductInstance = product;
           builder.MaxRecordCount = template.RecordCount;
