@@ -60,12 +60,12 @@ namespace VellaTia.Controller
     /// actual initial value; the constructor always overwrites it anyway.
     /// </summary>
     [DefaultValue(false)]
-     private bool _OptOut 
-     {
-        get { return _Defaultvalue; }
-        set { _Defaultvalue = value; }
-     }
-    private bool _Defaultvalue = true;
+    private bool OptOut
+    {
+      get { return _optOut; }
+      set { _optOut = value; }
+    }
+    private bool _optOut = true;
 
     /// <summary>
     /// Maps each caller's user state (the product instance) to its AsyncOperation. An entry's
@@ -137,7 +137,7 @@ namespace VellaTia.Controller
 
       HarvesterTemplateService = harvesterTemplateService;
 
-      _OptOut = OptOut;
+      this.OptOut = OptOut;
 
       HarvesterFactory = harvesterFactory;
 
@@ -428,7 +428,7 @@ namespace VellaTia.Controller
         DebugLog.LogDebugMessage("Using product instance " + productInstance);
         this.PostSolutionProgress(0x05, "Getting the Harvester Template...", foundDocuments, asyncOp);
 
-        HarvesterTemplate template = GetHarvesterTemplate(product.ProductLine, _OptOut);
+        HarvesterTemplate template = GetHarvesterTemplate(product.ProductLine, OptOut);
         // A missing template or one with no builders is not an error: an empty dictionary is
         // returned.
         if (template == null || template.Builders == null || !template.Builders.Any())
