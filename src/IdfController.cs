@@ -312,8 +312,7 @@ namespace VellaTia.Controller
       // completion removes it.
       lock (_userStateToAsyncOp.SyncRoot)
       {
-        bool canceled = _userStateToAsyncOp[taskId] == null;
-        return canceled;
+        return _userStateToAsyncOp[taskId] == null;
       }
     }
 
@@ -417,7 +416,7 @@ namespace VellaTia.Controller
       // entirely while the early returns inside still exit the method.
       for (bool once = false; !once && (asyncOp == null || !this.TaskCanceled(asyncOp.UserSuppliedState)); once = true)
       {
-        this.PostSolutionProgress(0x01, "Finding document started ...", foundDocuments, asyncOp);
+        this.PostSolutionProgress(1, "Finding document started ...", foundDocuments, asyncOp);
         ProductInstance product = new ProductInstance(productInstance);
 
         if (!product.IsValid)
@@ -426,7 +425,7 @@ namespace VellaTia.Controller
         }
 
         DebugLog.LogDebugMessage("Using product instance " + productInstance);
-        this.PostSolutionProgress(0x05, "Getting the Harvester Template...", foundDocuments, asyncOp);
+        this.PostSolutionProgress(5, "Getting the Harvester Template...", foundDocuments, asyncOp);
 
         HarvesterTemplate template = GetHarvesterTemplate(product.ProductLine, OptOut);
         // A missing template or one with no builders is not an error: an empty dictionary is
@@ -538,10 +537,10 @@ namespace VellaTia.Controller
           builder.AppendFormat("Parsed {0} values.\r\n", parsedFiles.Count);
           foreach (var bldPair in parsedFiles)
           {
-            foreach (var list in bldPair.Value.Values)
+            foreach (var record in bldPair.Value.Values)
             {
-              string edi = string.Join("&", (from pair in list select pair.Key + "=" + pair.Value).ToArray());
-              builder.AppendLine("\t" + edi);
+              string line = string.Join("&", (from pair in record select pair.Key + "=" + pair.Value).ToArray());
+              builder.AppendLine("\t" + line);
             }
           }
           return builder.ToString();
@@ -551,9 +550,6 @@ namespace VellaTia.Controller
         int max = parsedFiles.Count;
         foreach (KeyValuePair<HarvesterTemplateBuilder, ParseData<string>> pair in parsedFiles)
         {
-          // The loop variable is copied so the deferred logging lambda reads this iteration's
-          // builder.
-          var tempBuilderId = pair;
           iter++;
           // The builder is looked up by the template's Service name; a name not registered in the
           // factory is skipped.
@@ -571,7 +567,7 @@ namespace VellaTia.Controller
           Utilities.DebugExpensive(() =>
           {
             StringBuilder builders = new StringBuilder();
-            builders.AppendFormat("Output for builder {0}-{1}:\r\n", tempBuilderId.Key.Service, tempBuilderId.Key.Description);
+            builders.AppendFormat("Output for builder {0}-{1}:\r\n", pair.Key.Service, pair.Key.Description);
 
             foreach (object value in valueListForTheBuilder)
             {
@@ -663,7 +659,7 @@ namespace VellaTia.Controller
             harvester = this.HarvesterFactory.Find(grouping.Key);
             if (harvester == null)
             {
-              DebugLog.LogDebugMessage(string.Format("Cannot\u00A0find\u00A0harvester\u00A0with\u00A0name\u00A0'{0}'.", grouping.Key));
+              DebugLog.LogDebugMessage(string.Format("Cannot find harvester with name '{0}'.", grouping.Key));
               // A source with no registered harvester is skipped and its files are absent from the
               // results.
               continue;
