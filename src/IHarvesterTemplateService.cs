@@ -1,4 +1,3 @@
-using System.Web.Script.Serialization;
 using VellaTia.Common;
 
 namespace VellaTia.Controller

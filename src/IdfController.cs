@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using System.Security;
 using System.Threading;
 using System.ComponentModel;
 using System.Collections.Specialized;
